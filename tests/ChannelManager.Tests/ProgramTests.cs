@@ -5,15 +5,25 @@ using Xunit;
 
 namespace ChannelManager.Tests
 {
-    public class ProgramTests
+    public class ProgramTests : IClassFixture<StubServer>
     {
+        // The data file's text, and the JSON that the program makes of it.
+        const string Data = "Room \"A\"";
+        const string Wrapped = "{\"fileData\":\"Room \\\"A\\\"\"}";
+        private readonly StubServer stub;
+
+        public ProgramTests(StubServer stub)
+        {
+            this.stub = stub;
+        }
+
         // Runs the built program as its callers do, in a new working folder that holds
         // property.json and log/, with standard input closed. Empty arguments are left out.
         static (int ExitCode, string Output, string Log) Run(params string[] args)
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             Directory.CreateDirectory(Path.Combine(folder, "log"));
-            File.WriteAllText(Path.Combine(folder, "property.json"), "Room \"A\"");
+            File.WriteAllText(Path.Combine(folder, "property.json"), Data);
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "satin-channel-manager.dll"));
             foreach (var arg in args) {
@@ -39,6 +49,21 @@ namespace ChannelManager.Tests
                 Assert.Contains("command=" + command + " path=. process=1", log);
                 Assert.Contains(error, log);
             }
+        }
+
+        [Theory]
+        [InlineData("process=1", "/property", "{\"path\":\"/property\",\"count\":")]
+        [InlineData("process=5", "/property", "{\"path\":\"/property\",\"count\":")]
+        [InlineData("process=4", "/availability", Wrapped + "\n{\"path\":\"/availability\",\"count\":")]
+        [InlineData("process=9", "/property", "Invalid Option\n{\"path\":\"/property\",\"count\":")]
+        [InlineData("", "/property", "Invalid Option\n{\"path\":\"/property\",\"count\":")]
+        public void PostsTheWrappedDataFile(string process, string path, string printed)
+        {
+            var (exitCode, output, _) = Run("command=property.json", process, "path=.");
+            Assert.Equal(0, exitCode);
+            Assert.Contains(printed, output);
+            Assert.True(stub.Lines.TryTake(out var line, 5000));
+            Assert.Equal("POST " + path + " " + Wrapped, line);
         }
     }
 }
