@@ -39,7 +39,7 @@ namespace ChannelManager
         static async Task SendRoomTypes()
         {
             try {
-                await client.PostAsync("/roomType", new StringContent("property data"));
+                await client.PostAsync("/roomType", new StringContent(FileData, Encoding.UTF8, "application/json"));
                 Console.WriteLine("Set up");
             }
             catch (Exception ex) {
@@ -49,7 +49,7 @@ namespace ChannelManager
 
         static async Task SendRatePlans()
         {
-            await client.PostAsync("/rate", new StringContent("property data"));
+            await client.PostAsync("/rate", new StringContent(FileData, Encoding.UTF8, "application/json"));
             Console.WriteLine("Set up");
         }
 

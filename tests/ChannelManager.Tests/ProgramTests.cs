@@ -53,6 +53,8 @@ namespace ChannelManager.Tests
 
         [Theory]
         [InlineData("process=1", "/property", "{\"path\":\"/property\",\"count\":")]
+        [InlineData("process=2", "/roomType", "Set up")]
+        [InlineData("process=3", "/rate", "Set up")]
         [InlineData("process=5", "/property", "{\"path\":\"/property\",\"count\":")]
         [InlineData("process=4", "/availability", Wrapped + "\n{\"path\":\"/availability\",\"count\":")]
         [InlineData("process=9", "/property", "Invalid Option\n{\"path\":\"/property\",\"count\":")]
