@@ -32,7 +32,7 @@ namespace ChannelManager
                 Console.WriteLine(response.Content.ReadAsStringAsync().Result);
             }
             catch (Exception ex) {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -43,7 +43,7 @@ namespace ChannelManager
                 Console.WriteLine("Set up");
             }
             catch (Exception ex) {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -67,7 +67,7 @@ namespace ChannelManager
                 Console.WriteLine(response.Content.ReadAsStringAsync().Result);
             }
             catch (Exception ex) {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -85,7 +85,7 @@ namespace ChannelManager
             try {
                 String version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 WriteLog("satin-channel-manager.exe v" + version);
-                WriteLog(String.Format("command={0} path={1} process={2}", new Object[] { Command, LogPath, Process }));
+                WriteLog(String.Format("command={0} path={1} process={2}", Command, LogPath, Process));
                 if (Command == "") throw new Exception("Data file missing");
                 // Command is resolved against the current working directory, not the executable's
                 // folder.
