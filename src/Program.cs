@@ -176,19 +176,19 @@ namespace ChannelManager
 
         static void Main(string[] args)
         {
-            var commandLineString = new Dictionary<string, string>();
+            var commandLineSettings = new Dictionary<string, string>();
             for (int i = 0; i < args.Length; i++) {
                 var setting = args[i].Split('=');
                 // Every argument must have the form key=value; an argument with no '=' throws
                 // here. Only the text between the first and second '=' is kept, and a repeated key
                 // keeps its last value.
-                commandLineString[setting[0]] = setting[1];
+                commandLineSettings[setting[0]] = setting[1];
             }
-            Command = commandLineString.ContainsKey("command") ? commandLineString["command"] : "";
-            LogPath = commandLineString.ContainsKey("path") ? commandLineString["path"] : "";
+            Command = commandLineSettings.ContainsKey("command") ? commandLineSettings["command"] : "";
+            LogPath = commandLineSettings.ContainsKey("path") ? commandLineSettings["path"] : "";
             // A missing process key gives 0, which falls to the default branch. A non-numeric
             // value throws before anything is logged.
-            Process = commandLineString.ContainsKey("process") ? int.Parse(commandLineString["process"]) : 0;
+            Process = commandLineSettings.ContainsKey("process") ? int.Parse(commandLineSettings["process"]) : 0;
             // This must run before RunAsync, because the senders post FileData. On any failure it
             // logs the message and ends the process with exit code 1.
             GetFileData();
